@@ -26,6 +26,7 @@ namespace MusicPreCompiler
 
         internal void GenerateMusic(string projectDirectory)
         {
+            projectDirectory = Path.GetFullPath(projectDirectory);
             var midiPath = GetMidiPath(projectDirectory);
             // With no resources\music folder nothing is converted and no header is written.
             if (Directory.Exists(midiPath))
@@ -92,7 +93,7 @@ namespace MusicPreCompiler
             // generated, e.g. project\resources\music\a becomes project\generated\music\a. The
             // replace is plain text and case-sensitive, so a path differing only in case keeps its
             // full prefix.
-            var inputPathFragment = inputDirectory.Replace(resources, "").Trim('\\');
+            var inputPathFragment = inputDirectory.Replace(resources, "").Trim('\\', '/');
             var outputDirectory = Path.Combine(projectPath, GeneratedDirectoryName, inputPathFragment);
             return outputDirectory;
         }

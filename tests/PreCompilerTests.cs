@@ -1,5 +1,4 @@
 using System.IO;
-using MusicPreCompiler;
 using NAudio.Midi;
 using Xunit;
 

@@ -53,10 +53,7 @@ namespace MusicPreCompiler
             foreach (var inputDirectory in allDirectories)
             {
                 var outputDirectory = GetOutputDirectory(projectDirectory, inputDirectory);
-                // The variable name is the reverse of the method's meaning; a true result triggers
-                // conversion.
-                var isUpToDate = NeedsMusicGeneration(inputDirectory, outputDirectory);
-                if (isUpToDate)
+                if (NeedsMusicGeneration(inputDirectory, outputDirectory))
                 {
                     PrintStartConvertMessage(inputDirectory);
                     GenerateMusicForDirectory(inputDirectory, outputDirectory);
